@@ -340,7 +340,7 @@ public class WorldSection : MonoBehaviour
 			props[i].TearDown();
 			props[i].Generate();
 			if(props[i].isBaked) {
-				MeshRenderer[] mrs = props[i].GetComponentsInChildren<MeshRenderer>();
+				MeshRenderer[] mrs = props[i].GetComponentsInChildren<MeshRenderer>(true);
 				for(int j = 0; j < mrs.Length; j++) {
 					MeshRenderer mr = mrs[j];
 					if (mr == null)
