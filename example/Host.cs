@@ -119,7 +119,7 @@ public static class Host
 			var now = new List<WorldSection>();
 			builder.ForEachActiveSection(now.Add);
 			foreach(var s in shown.Except(now))
-				Console.WriteLine(frame + " released " + s.name);
+				Console.WriteLine("released " + s.name + " at frame " + frame);
 			foreach(var s in now.Except(shown))
 				Console.WriteLine($"added {s.name}{(s.reversed ? " reversed" : "")}: z {s.GetStartPoint().position.z} to {s.GetEndPoint().position.z}, "
 					+ Enumerable.Range(0, s.transform.childCount).Count(i => s.transform.GetChild(i).name.StartsWith("Bake_")) + " Bake_ children");

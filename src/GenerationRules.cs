@@ -43,7 +43,7 @@ public class GenerationRules
 		return loaded;
 	}
 
-	public static GenerationRules Parse(string text) {
+	private static GenerationRules Parse(string text) {
 		var rules = new GenerationRules();
 		foreach(string line in text.Split('\n')) {
 			string[] parts = line.Split('=');

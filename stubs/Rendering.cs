@@ -44,9 +44,9 @@ namespace UnityEngine
 	{
 		public Material sharedMaterial;
 		public bool enabled = true;
-		public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
-		public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
-		public Rendering.ReflectionProbeUsage reflectionProbeUsage = Rendering.ReflectionProbeUsage.BlendProbes;
+		public Rendering.ShadowCastingMode shadowCastingMode;
+		public Rendering.LightProbeUsage lightProbeUsage;
+		public Rendering.ReflectionProbeUsage reflectionProbeUsage;
 	}
 
 	public static class RenderSettings
@@ -57,7 +57,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off, On }
-	public enum LightProbeUsage { Off, BlendProbes }
-	public enum ReflectionProbeUsage { Off, BlendProbes }
+	public enum ShadowCastingMode { On, Off }
+	public enum LightProbeUsage { BlendProbes, Off }
+	public enum ReflectionProbeUsage { BlendProbes, Off }
 }
