@@ -38,7 +38,10 @@ public class GenerationRules
 
 	public static bool GetContentsOfCachedRules(out string text, string hash) {
 		string found = null;
-		bool loaded = cache.Load(hash, s => (found = new StreamReader(s).ReadToEnd()) != null);
+		bool loaded = cache.Load(hash, s => {
+			found = new StreamReader(s).ReadToEnd();
+			return true;
+		});
 		text = found;
 		return loaded;
 	}

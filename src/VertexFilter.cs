@@ -21,9 +21,11 @@ public static class VertexFilter
 
 	private static Color Filter(Color c, int flags, VertexFilterSettings[] filters) {
 		for(int i = 0; i < filters.Length; i++) {
+			if((flags >> i & 1) == 0)
+				continue;
 			float h, s, v;
 			Color.RGBToHSV(c, out h, out s, out v);
-			if((flags >> i & 1) != 0 && filters[i].Matches(h, s, v))
+			if(filters[i].Matches(h, s, v))
 				c = filters[i].ApplyModifier(h, s, v);
 		}
 		return c;
