@@ -54,7 +54,7 @@ public static class Host
 
 	// A section: StartPoint, EndPoint and a Meshes child with a road box, and a RuleProp when propSeed isn't 0.
 	// Made inactive, so that it wakes once complete.
-	static GameObject Section(string name, float length, int propSeed) {
+	public static GameObject Section(string name, float length, int propSeed) {
 		var root = new GameObject(name);
 		root.SetActive(false);
 		Child(root.transform, "StartPoint");
@@ -67,7 +67,7 @@ public static class Host
 		return root;
 	}
 
-	static GameObject Box(GameObject obj, Vector3 size, Material material) {
+	public static GameObject Box(GameObject obj, Vector3 size, Material material) {
 		obj.AddComponent<MeshFilter>().sharedMesh = Cube(size);
 		obj.AddComponent<MeshRenderer>().sharedMaterial = material;
 		return obj;

@@ -101,16 +101,32 @@ public class WorldBuilder : MonoBehaviour
 		string[] keys = new string[count];
 		Mesh[][] val = new Mesh[count][];
 
-		for(int i = 0; i < count; i++) {		
-			keys[i] = b.ReadString();
-			int meshCount = b.ReadByte();
-			if(meshCount != 0) {
-				val[i] = new Mesh[meshCount];
-				for(int j = 0; j < meshCount; j++) {
-					if(!info.Read(b)) {
-						return false;
+		bool read = false;
+		try {
+			for(int i = 0; i < count; i++) {		
+				keys[i] = b.ReadString();
+				int meshCount = b.ReadByte();
+				if(meshCount != 0) {
+					val[i] = new Mesh[meshCount];
+					for(int j = 0; j < meshCount; j++) {
+						if(!info.Read(b)) {
+							return false;
+						}
+						val[i][j] = info.ToMesh();
 					}
-					val[i][j] = info.ToMesh();
+				}
+			}
+			read = true;
+		} finally {
+			// A corrupt or truncated entry keeps none of the meshes made from the entries before it.
+			if(!read) {
+				foreach(Mesh[] arr in val) {
+					if(arr != null) {
+						foreach(Mesh m in arr) {
+							if(m != null)
+								Destroy(m);
+						}
+					}
 				}
 			}
 		}

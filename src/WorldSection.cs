@@ -236,6 +236,8 @@ public class WorldSection : MonoBehaviour
 				// change the visuals vs. ad hoc sorting.
 				int outputBlock = Mathf.CeilToInt(float.Epsilon + (zMax - zMin) / 150.0f);
 				int itemsPerBlock = (combineInstances[i].Count + outputBlock - 1) / outputBlock;
+				// Only as many blocks as the items fill, so the last one never starts past them.
+				outputBlock = (combineInstances[i].Count + itemsPerBlock - 1) / itemsPerBlock;
 				if(bakedMeshes[i] == null) {
 					// Build meshes for each output block.
 					bakedMeshes[i] = new Mesh[outputBlock];

@@ -85,6 +85,17 @@ public class WorldTests
 		Assert.NotSame(baked, loaded);
 		Assert.Equal(baked.vertices, loaded.vertices);
 		Assert.Equal(baked.colors, loaded.colors);
+
+		// Five boxes over 490 units first make four blocks of two, the last of which starts past the fifth box.
+		var root = Host.Section("Long", 10, 0);
+		for(int z = 125; z <= 500; z += 125) {
+			var box = Host.Box(new GameObject("Box"), new Vector3(1, 1, 1), WorldBuilder.instance.bakeConfig.bakeGroups[0].sources[0]).transform;
+			box.SetParent(root.transform.Find("Meshes"), false);
+			box.localPosition = new Vector3(0, 0, z);
+		}
+		root.SetActive(true);
+		Assert.Equal(8, root.transform.Find("Bake_2").GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+		Assert.Null(root.transform.Find("Bake_3"));
 	}
 
 	// Theme 1 has no cached meshes, so its pool is rebuilt; theme 0's are cached, so its pool regenerates.
