@@ -33,7 +33,7 @@ public class WorldBuilder : MonoBehaviour
 
 	// L-system grammar rules and generator.
 	private static GenerationRules rules;
-	private static GenerationRules prop_rules;
+	private static GenerationRules propRules;
 	private SequenceProducer sequence;
 
 	private System.Random rng;
@@ -42,7 +42,7 @@ public class WorldBuilder : MonoBehaviour
     public static int rngSeed = -1;
     public static string rulesHash = null;
     public static string propRulesHash = null;
-	private static int rulesState = 0;
+	private static int propRulesState = 0;
 
 	public ObjectPool propsPool;
 	private static FileCache cache;
@@ -269,13 +269,13 @@ public class WorldBuilder : MonoBehaviour
 		LoadPropRules();
 		
 		// Load prefabs for the various sections.
-		var sectionEnumerator = Resources.LoadAll<GameObject>("Common/Props");
-		var sectionEnumerator2 = Resources.LoadAll<GameObject>(Global.ResourceRoot + "/Props");
+		var commonProps = Resources.LoadAll<GameObject>("Common/Props");
+		var themeProps = Resources.LoadAll<GameObject>(Global.ResourceRoot + "/Props");
 		// Make a parent object to serve as the source of pool objects.
 		GameObject objpool = new GameObject();
 		objpool.name = "Prop_Pool";
 		propsPool = objpool.AddComponent<ObjectPool>();
-		propsPool.Init(new GameObject[][] { sectionEnumerator, sectionEnumerator2 }, true);
+		propsPool.Init(new GameObject[][] { commonProps, themeProps }, true);
 
 		// Pooled sections survive scene loads. On a theme change each one is rebuilt from the
 		// baked cache; if any section lacks baked meshes, the whole pool is dropped and rebuilt
@@ -356,11 +356,11 @@ public class WorldBuilder : MonoBehaviour
 	
 	void AddSection() {
 		string symbol = sequence.GetNextSymbol();
-		bool reversed1 = false;
+		bool reversed = false;
 		// A leading '-' in the grammar symbol means place the section rotated 180 degrees.
 		if(symbol[0] == '-') {
 			symbol = symbol.Substring(1);
-			reversed1 = true;
+			reversed = true;
 		}
 		
 		// Instantitate a new section.
@@ -380,7 +380,7 @@ public class WorldBuilder : MonoBehaviour
 		// sectionZOffset pulls each section back along z so it overlaps its predecessor.
 		Vector3 lastPos = lastSection.GetEndPoint().position - (Vector3.forward * sectionZOffset);
 
-		if(reversed1) {
+		if(reversed) {
 			Vector3 endPos = ws.endPoint.localPosition;
 			// With 180 degree yaw, local (x, y, z) maps to (-x, y, -z), so the end point, now
 			// facing backward, is placed on the joint.
@@ -391,7 +391,7 @@ public class WorldBuilder : MonoBehaviour
 			ws.xForm.localRotation = Quaternion.identity;
 		}
 
-		ws.reversed = reversed1;
+		ws.reversed = reversed;
 		ws.previous = lastSection;
 		lastSection.next = ws;
 		lastSection = ws;
@@ -459,17 +459,17 @@ public class WorldBuilder : MonoBehaviour
 		rules = GenerationRules.FromResource(Global.ResourceRoot + "/rules", rulesHash);
 	}
 	private static void LoadPropRules() {
-		prop_rules = GenerationRules.FromResource(Global.ResourceRoot + "/prop_rules", propRulesHash);
-		rulesState = prop_rules.GetLogicState(ThemeInfo.current.stateFlags);
+		propRules = GenerationRules.FromResource(Global.ResourceRoot + "/prop_rules", propRulesHash);
+		propRulesState = propRules.GetLogicState(ThemeInfo.current.stateFlags);
 	}
 
 	public static GenerationRules GetRules() {
 		return rules;
 	}
 	public static GenerationRules GetPropRules() {
-		return prop_rules;
+		return propRules;
 	}
 	public static int GetPropRulesStateForTheme() {
-		return rulesState;
+		return propRulesState;
 	}
 }
