@@ -45,8 +45,7 @@ public class WorldSection : MonoBehaviour
 			if(StringStartsWith(name, "Meshes") || StringStartsWith(name, "Bumps") || StringStartsWith(name, "Road")) {
 				MeshFilter[] mfs = t.GetComponentsInChildren<MeshFilter>();
 				for(int j = 0; j < mfs.Length; j++) {
-					MeshFilter mf = mfs[j];
-					VertexFilter.RebakeMesh(mf, flags);
+					VertexFilter.RebakeMesh(mfs[j], flags);
 				}
 			}
 		}
@@ -132,8 +131,8 @@ public class WorldSection : MonoBehaviour
 		bool foundAllBakedMeshes = true;
 		var bakedMeshCache = WorldBuilder.bakedSectionMeshes[ThemeInfo.currentIndex];
 		for(int g = 0; g < bakeConfig.bakeGroups.Length; g++) {
-			string bakedMeshIndex = ourName + "." + bakeConfig.bakeGroups[g].target.material.name;
-			bool hasKey = bakedMeshCache.TryGetValue(bakedMeshIndex, out bakedMeshes[g]);
+			string bakedMeshKey = ourName + "." + bakeConfig.bakeGroups[g].target.material.name;
+			bool hasKey = bakedMeshCache.TryGetValue(bakedMeshKey, out bakedMeshes[g]);
 			foundAllBakedMeshes &= hasKey;
 		}
 
@@ -141,7 +140,7 @@ public class WorldSection : MonoBehaviour
 		bool usePrecalc = (foundAllBakedMeshes && !forceRebake);
     
 		if(!usePrecalc) {
-			otherToMyLocal = base.transform.worldToLocalMatrix;
+			otherToMyLocal = transform.worldToLocalMatrix;
 			meshDepths = new List<float>[bakeConfig.bakeGroups.Length];
 			combineInstances = new List<CombineInstance>[bakeConfig.bakeGroups.Length];
 			for(int i = 0; i < combineInstances.Length; i++) {
@@ -184,8 +183,8 @@ public class WorldSection : MonoBehaviour
 							float magZ = Mathf.Abs(ci.transform.MultiplyVector(ci.mesh.bounds.extents).z);
 							// Sort key is the far z edge of the bounds in section space; e.g.
 							// center 10 with extent 2 gives 12.
-							float worldZ = ci.transform.MultiplyPoint3x4(ci.mesh.bounds.center).z + magZ;
-							meshDepths[index].Add(worldZ);
+							float farZ = ci.transform.MultiplyPoint3x4(ci.mesh.bounds.center).z + magZ;
+							meshDepths[index].Add(farZ);
 
 							combineInstances[index].Add(ci);
 						}
@@ -213,12 +212,12 @@ public class WorldSection : MonoBehaviour
 			for(int i = 0; i < bakeConfig.bakeGroups.Length; i++) {
 				var entry = bakeConfig.bakeGroups[i];
 
-				string bakedMeshIndex = ourName + "." + entry.target.material.name;
+				string bakedMeshKey = ourName + "." + entry.target.material.name;
 				// Skip it if there are no mesh renderers to combine.
 				if(combineInstances[i].Count <= 0) {
 					// A null entry caches the fact that this group has nothing, so later lookups
 					// find the key.
-					bakedMeshCache[bakedMeshIndex] = null;
+					bakedMeshCache[bakedMeshKey] = null;
 					continue;
 				}
 
@@ -251,14 +250,14 @@ public class WorldSection : MonoBehaviour
 					System.Array.Copy(instances, startIndex, cis, 0, cis.Length);
 
 					bakedMeshes[i][curBlock] = VertexFilter.BakeMesh(cis, entry.sources, outputChannels, flags, bakeParams, bakedMeshes[i][curBlock]);
-					string bakedMeshName = bakedMeshIndex + "_" + curBlock;
+					string bakedMeshName = bakedMeshKey + "_" + curBlock;
 					
 					if(bakedMeshes[i][curBlock] != null)
 						bakedMeshes[i][curBlock].name = bakedMeshName;
 				}
 
 				if(!foundAllBakedMeshes) {
-					bakedMeshCache[bakedMeshIndex] = bakedMeshes[i];
+					bakedMeshCache[bakedMeshKey] = bakedMeshes[i];
 				}
 			}
 		}
@@ -269,12 +268,12 @@ public class WorldSection : MonoBehaviour
 
 		// Instantiate the baked objects.
 		
-		int bake_n = 0;
+		int n = 0;
 		for(int i = 0; i < bakeConfig.bakeGroups.Length; i++) {
 			Material renderMaterial = bakeConfig.bakeGroups[i].target.material;
 			if(bakedMeshes[i] != null) {
 				for(int j = 0; j < bakedMeshes[i].Length; j++) {
-					SetupBakedMeshRenderer(bakedMeshes[i][j], renderMaterial, "Bake_" + (bake_n++));
+					SetupBakedMeshRenderer(bakedMeshes[i][j], renderMaterial, "Bake_" + (n++));
 				}
 			}
 		}
@@ -307,11 +306,11 @@ public class WorldSection : MonoBehaviour
 
 		// Destroy the bakes.
 		int n = 0;
-		Transform bake_n;
+		Transform bake;
 		// Bake children are numbered from 0 with no gaps, so the walk stops at the first missing
 		// index.
-		while((bake_n = transform.Find("Bake_" + (n++))) != null) {
-			Destroy(bake_n.gameObject);
+		while((bake = transform.Find("Bake_" + (n++))) != null) {
+			Destroy(bake.gameObject);
 		}
 	}
 
@@ -332,8 +331,8 @@ public class WorldSection : MonoBehaviour
 		
 		var bakedMeshCache = WorldBuilder.bakedSectionMeshes[ThemeInfo.currentIndex];
 		for(int g = 0; g < bakeConfig.bakeGroups.Length; g++) {
-			string bakedMeshIndex = ourName + "." + bakeConfig.bakeGroups[g].target.material.name;
-			if(!bakedMeshCache.TryGetValue(bakedMeshIndex, out bakedMeshes[g]))
+			string bakedMeshKey = ourName + "." + bakeConfig.bakeGroups[g].target.material.name;
+			if(!bakedMeshCache.TryGetValue(bakedMeshKey, out bakedMeshes[g]))
 				return false;
 		}
 		
@@ -359,9 +358,9 @@ public class WorldSection : MonoBehaviour
 
 		// Destroy the bakes.
 		int n = 0;
-		Transform bake_n;
-		while((bake_n = transform.Find("Bake_" + (n++))) != null) {
-			Destroy(bake_n.gameObject);
+		Transform bake;
+		while((bake = transform.Find("Bake_" + (n++))) != null) {
+			Destroy(bake.gameObject);
 		}
 
 		// Instantiate the baked objects.
