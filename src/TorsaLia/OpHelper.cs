@@ -11,11 +11,11 @@ namespace TorsaLia
         }
 
         public static bool IsConstOp( Op op ) {
-            return ( byte )op >= ( byte )Op.B_CONST && !(( byte )op > ( byte )Op.S_CONST );
+            return op >= Op.B_CONST && !( op > Op.S_CONST );
         }
 
         public static bool IsArgOp( Op op ) {
-            return ( ( byte )op >= 44 && ( byte )op <= 57 )
+            return ( op >= Op.B_GET && op <= Op.V_SET )
                 || op == Op.I_U8
                 || op == Op.ELSE
                 || op == Op.CONTINUE
