@@ -21,7 +21,7 @@ public class NotificationPopup : PopupDialog
     {
         base.Awake();
 
-        var tx = base.transform;
+        var tx = transform;
 
         headerText = tx.Find( "Dialog/Header/HeaderText" ).GetComponent <Text>();
         
@@ -35,8 +35,8 @@ public class NotificationPopup : PopupDialog
         // every lambda would otherwise share the single loop variable.
         for( int i=0; i<buttons.Length; i++ )
         {
-            var tmpI = i+1;
-            buttons[i].onClick.AddListener( () => DismissWithResult( tmpI ) );
+            var result = i+1;
+            buttons[i].onClick.AddListener( () => DismissWithResult( result ) );
         }
 
         textBox = tx.Find( "Dialog/Body/Text" ) as RectTransform;
